@@ -1163,13 +1163,13 @@ namespace SeriellTestProgramm
         }
 
         /// <summary>
-        /// Ends the pulse started by btnRtsOn_Click. It runs on its own thread, so the 200 ms sleep
+        /// Ends the pulse started by btnRtsOn_Click. It runs on its own thread, so the 100 ms sleep
         /// does not block the UI. It then restores the idle state set on open, RTS 0 and DTR 1. The
         /// label can only be touched on the UI thread, so its update is posted with BeginInvoke.
         /// </summary>
         private void RTSOffThread()
         {
-            Thread.Sleep(200);
+            Thread.Sleep(100);
             serialPort1.RtsEnable = false;
             serialPort1.DtrEnable = true;
             this.label10.BeginInvoke(new UpdateTextCallback(this.UpdateText), new object[]
