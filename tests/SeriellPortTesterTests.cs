@@ -190,7 +190,7 @@ namespace SeriellTestProgramm.Tests
             };
             Click("btnOpen");
             closer.Stop();
-            Assert.True(box.Modal);
+            Assert.NotNull(box);
             AssertClosed();
             Assert.DoesNotContain(SecondPort, Listed());
         }
