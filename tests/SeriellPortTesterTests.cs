@@ -101,19 +101,20 @@ namespace SeriellTestProgramm.Tests
         [Fact]
         public void TheProgramOpensTheWindowAndBeendenEndsIt()
         {
-            SeriellPortTester opened = null;
+            bool closed = false;
             var timer = new System.Windows.Forms.Timer { Interval = 200, Enabled = true };
             timer.Tick += (s, e) =>
             {
                 timer.Stop();
-                opened = Application.OpenForms.OfType<SeriellPortTester>().Single();
+                var opened = Application.OpenForms.OfType<SeriellPortTester>().Single();
                 var datei = (ToolStripMenuItem)((MenuStrip)opened.Controls.Find("menuStrip1", true).Single()).Items["toolStripMenuItem1"];
                 datei.DropDownItems["dateiToolStripMenuItem"].PerformClick();
-                if (!opened.IsDisposed)
+                closed = opened.IsDisposed;
+                if (!closed)
                     Application.ExitThread();
             };
             typeof(SeriellPortTester).Assembly.EntryPoint.Invoke(null, null);
-            Assert.True(opened.IsDisposed);
+            Assert.True(closed);
         }
 
         [Fact]
