@@ -22,7 +22,8 @@ namespace SeriellTestProgramm.Tests
         const string StandIn = "/dev/ttyUSB0";
         const string SecondPort = "/dev/ttyUSB1";
         static readonly string NL = Environment.NewLine;
-        static readonly string[] LineButtons = { "btnCitizenOpen", "btnStarOpen", "btnEpsonOpen", "btnProtoOpen", "btnDumpFirmware", "btnEpsonSatusBack", "btnRtsOn" };
+        static readonly string[] SendButtons = { "btnCitizenOpen", "btnStarOpen", "btnEpsonOpen", "btnProtoOpen", "btnDumpFirmware", "btnEpsonSatusBack" };
+        static readonly string[] LineButtons = SendButtons.Append("btnRtsOn").ToArray();
 
         readonly SeriellPortTester form = new SeriellPortTester();
         Process secondPair;
@@ -223,7 +224,7 @@ namespace SeriellTestProgramm.Tests
             Choose(SecondPort);
             Click("btnOpen");
             StopSecondPair();
-            foreach (var button in LineButtons.Take(6))
+            foreach (var button in SendButtons)
             {
                 Click(button);
                 Assert.EndsWith("Fehler beim Senden.." + NL + NL, TextOf("textBoxReceive"));
