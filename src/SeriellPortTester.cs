@@ -674,6 +674,8 @@ namespace SeriellTestProgramm
                 // Closing resets the line label to "RTS 0 DTR 0", matching the state shown at
                 // start-up.
                 serialPort1.Close();
+                serialPort1.DataReceived -= new SerialDataReceivedEventHandler(_serialPort_DataReceived);
+                serialPort1.PinChanged -= new SerialPinChangedEventHandler(_serialPort1_PinChanged);
                 lblStatus.Text = "closed";
                 btnOpen.Text = "öffnen";
                 panel1.BackColor = Color.Red;
@@ -691,12 +693,13 @@ namespace SeriellTestProgramm
         }
 
         /// <summary>
-        /// SerialPort raises DataReceived on a worker thread. Invoke runs DoUpdate on the UI
-        /// thread, which is the only thread allowed to touch the text box.
+        /// SerialPort raises DataReceived on a worker thread. BeginInvoke posts DoUpdate to the UI
+        /// thread, which is the only thread allowed to touch the text box, without waiting for it:
+        /// Close on the UI thread waits for the event thread.
         /// </summary>
         private void _serialPort_DataReceived(object sender, System.IO.Ports.SerialDataReceivedEventArgs e)
         {
-                this.Invoke(new EventHandler(DoUpdate));
+                this.BeginInvoke(new EventHandler(DoUpdate));
         }
 
         /// <summary>
@@ -1096,13 +1099,15 @@ namespace SeriellTestProgramm
                 {
                     portPinChange = () =>
                     {
+                        // The port can be closed before the UI thread runs this.
+                        if (!serialPort1.IsOpen) return;
                         checkBoxCD.Checked = serialPort1.CDHolding;
                         checkBoxCTS.Checked = serialPort1.CtsHolding;
                         checkBoxDSR.Checked = serialPort1.DsrHolding;
                     };
                 }
-                // Invoke blocks the event thread until the three check boxes are updated.
-                this.Invoke(portPinChange);
+                // BeginInvoke does not hold the event thread, which Close waits for.
+                this.BeginInvoke(portPinChange);
             }
         }
 

@@ -85,12 +85,16 @@ namespace SeriellTestProgramm.Tests
             return data;
         }
 
-        // Mono never raises DataReceived or PinChanged; this does the host's part.
+        // Mono never raises DataReceived or PinChanged; this does the host's part, on an event thread
+        // of its own. That thread must come back while the window's thread is busy, as it is in a
+        // Close that waits for the event thread; then the window's thread runs what was posted.
         static void Raise(Type argsType, object change)
         {
             var args = Activator.CreateInstance(argsType, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { change }, null);
-            typeof(SerialPort).GetMethod("OnDataReceived", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { argsType }, null)
-                .Invoke(Port, new[] { args });
+            var raising = Task.Run(() => typeof(SerialPort).GetMethod("OnDataReceived", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { argsType }, null)
+                .Invoke(Port, new[] { args }));
+            Assert.True(raising.Wait(2000), "the event thread waits for the window's thread");
+            Application.DoEvents();
         }
 
         void AssertLines(bool cd, bool cts, bool dsr)
