@@ -1091,21 +1091,16 @@ namespace SeriellTestProgramm
         /// </summary>
         private void _serialPort1_PinChanged(object sender, SerialPinChangedEventArgs e)
         {
-            ThreadStart portPinChange = null;
-
             if (serialPort1.IsOpen)
             {
-                if (portPinChange == null)
+                ThreadStart portPinChange = () =>
                 {
-                    portPinChange = () =>
-                    {
-                        // The port can be closed before the UI thread runs this.
-                        if (!serialPort1.IsOpen) return;
-                        checkBoxCD.Checked = serialPort1.CDHolding;
-                        checkBoxCTS.Checked = serialPort1.CtsHolding;
-                        checkBoxDSR.Checked = serialPort1.DsrHolding;
-                    };
-                }
+                    // The port can be closed before the UI thread runs this.
+                    if (!serialPort1.IsOpen) return;
+                    checkBoxCD.Checked = serialPort1.CDHolding;
+                    checkBoxCTS.Checked = serialPort1.CtsHolding;
+                    checkBoxDSR.Checked = serialPort1.DsrHolding;
+                };
                 // BeginInvoke does not hold the event thread, which Close waits for.
                 this.BeginInvoke(portPinChange);
             }
