@@ -1172,15 +1172,12 @@ namespace SeriellTestProgramm
             Thread.Sleep(100);
             serialPort1.RtsEnable = false;
             serialPort1.DtrEnable = true;
-            this.label10.BeginInvoke(new UpdateTextCallback(this.UpdateText), new object[]
-                        {
-                            this.msgLBL
-                        });
+            this.label10.BeginInvoke(new UpdateTextCallback(this.UpdateText), this.msgLBL);
         }
 
         private void UpdateText(string message)
         {
-            label10.Text = this.msgLBL;
+            label10.Text = message;
         }
 
         /// <summary>
