@@ -21,8 +21,8 @@ namespace SeriellTestProgramm
         private Label label3;
         private RadioButton radioButtonHEX;
         private MenuStrip menuStrip1;
-        private ToolStripMenuItem toolStripMenuItem1;
         private ToolStripMenuItem dateiToolStripMenuItem;
+        private ToolStripMenuItem beendenToolStripMenuItem;
         private GroupBox groupBox1;
         private GroupBox groupBox2;
         private GroupBox groupBox3;
@@ -94,8 +94,8 @@ namespace SeriellTestProgramm
             this.label3 = new Label();
             this.radioButtonHEX = new RadioButton();
             this.menuStrip1 = new MenuStrip();
-            this.toolStripMenuItem1 = new ToolStripMenuItem();
             this.dateiToolStripMenuItem = new ToolStripMenuItem();
+            this.beendenToolStripMenuItem = new ToolStripMenuItem();
             this.groupBox1 = new GroupBox();
             this.label12 = new Label();
             this.label11 = new Label();
@@ -241,27 +241,27 @@ namespace SeriellTestProgramm
             // menuStrip1
             // 
             this.menuStrip1.Items.AddRange(new ToolStripItem[] {
-            this.toolStripMenuItem1});
+            this.dateiToolStripMenuItem});
             this.menuStrip1.Location = new Point(0, 0);
             this.menuStrip1.Name = "menuStrip1";
             this.menuStrip1.Size = new Size(636, 24);
             this.menuStrip1.TabIndex = 17;
             this.menuStrip1.Text = "menuStrip1";
             // 
-            // toolStripMenuItem1
-            // 
-            this.toolStripMenuItem1.DropDownItems.AddRange(new ToolStripItem[] {
-            this.dateiToolStripMenuItem});
-            this.toolStripMenuItem1.Name = "toolStripMenuItem1";
-            this.toolStripMenuItem1.Size = new Size(44, 20);
-            this.toolStripMenuItem1.Text = "Datei";
-            // 
             // dateiToolStripMenuItem
             // 
+            this.dateiToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] {
+            this.beendenToolStripMenuItem});
             this.dateiToolStripMenuItem.Name = "dateiToolStripMenuItem";
-            this.dateiToolStripMenuItem.Size = new Size(127, 22);
-            this.dateiToolStripMenuItem.Text = "Beenden";
-            this.dateiToolStripMenuItem.Click += new EventHandler(this.dateiToolStripMenuItem_Click);
+            this.dateiToolStripMenuItem.Size = new Size(44, 20);
+            this.dateiToolStripMenuItem.Text = "Datei";
+            // 
+            // beendenToolStripMenuItem
+            // 
+            this.beendenToolStripMenuItem.Name = "beendenToolStripMenuItem";
+            this.beendenToolStripMenuItem.Size = new Size(127, 22);
+            this.beendenToolStripMenuItem.Text = "Beenden";
+            this.beendenToolStripMenuItem.Click += new EventHandler(this.beendenToolStripMenuItem_Click);
             // 
             // groupBox1
             // 
@@ -802,7 +802,7 @@ namespace SeriellTestProgramm
             textBoxReceive.Text = String.Empty;
         }
 
-        private void dateiToolStripMenuItem_Click(object sender, EventArgs e)
+        private void beendenToolStripMenuItem_Click(object sender, EventArgs e)
         {
             this.Close();
         }

@@ -112,8 +112,8 @@ namespace SeriellTestProgramm.Tests
             {
                 timer.Stop();
                 var opened = Application.OpenForms.OfType<SeriellPortTester>().Single();
-                var datei = (ToolStripMenuItem)((MenuStrip)opened.Controls.Find("menuStrip1", true).Single()).Items["toolStripMenuItem1"];
-                datei.DropDownItems["dateiToolStripMenuItem"].PerformClick();
+                var datei = (ToolStripMenuItem)((MenuStrip)opened.Controls.Find("menuStrip1", true).Single()).Items["dateiToolStripMenuItem"];
+                datei.DropDownItems["beendenToolStripMenuItem"].PerformClick();
                 closed = opened.IsDisposed;
                 if (!closed)
                     Application.ExitThread();
