@@ -367,7 +367,7 @@ namespace SeriellTestProgramm
             this.btnRefreshSelectBox.TabIndex = 15;
             this.btnRefreshSelectBox.Text = ">";
             this.btnRefreshSelectBox.UseVisualStyleBackColor = true;
-            this.btnRefreshSelectBox.Click += new EventHandler(this.button1_Click);
+            this.btnRefreshSelectBox.Click += new EventHandler(this.btnRefreshSelectBox_Click);
             // 
             // panel1
             // 
@@ -1110,7 +1110,7 @@ namespace SeriellTestProgramm
         /// Handler of btnRefreshSelectBox. It only acts while the status is "closed". While the
         /// port is open, the PerformClick calls after each send do nothing.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void btnRefreshSelectBox_Click(object sender, EventArgs e)
         {
             if (lblStatus.Text == "closed")
             {
