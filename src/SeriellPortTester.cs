@@ -763,11 +763,9 @@ namespace SeriellTestProgramm
             {
                 try
                 {
-                    String tmpStr = String.Empty;
                     // This decodes with the port's Encoding, so the text shown can differ from the
                     // raw bytes.
-                    tmpStr = serialPort1.ReadExisting();
-                    textBoxReceive.Text += tmpStr;
+                    textBoxReceive.Text += serialPort1.ReadExisting();
 
                     textBoxReceive.SelectionStart = textBoxReceive.Text.Length;
                     textBoxReceive.ScrollToCaret();
